@@ -33,7 +33,7 @@ namespace PantheonLauncher
 
         public static string GetTargetBlobPrefix()
         {
-            return "https://builds.example/gamebuilds/stash/ptr/";
+            return Settings.Default.BuildsAddress;
         }
 
         /// <summary>
@@ -99,8 +99,8 @@ namespace PantheonLauncher
         public static string GetRemoteVersion()
         {
             var remoteList = GetWebRequest(
-                    "https://glogin.launcher.example/gameLogin/getversion?targetEnv=" + GetTargetEnv() + "&loginGuid=" +
-                    LoginForm.LoginGUID)
+                    Settings.Default.LoginAddress + "/getversion?targetEnv=" + GetTargetEnv() + "&loginGuid=" +
+                    LoginGUID)
                 .Split('{', '}', ':');
             // Fewer than three parts covers an empty body from a failed request.
             if (remoteList.Length < 3)
@@ -280,7 +280,7 @@ namespace PantheonLauncher
             Console.WriteLine("Game: [" + Settings.Default.AppPath + "]");
             // The query asks for environment "PTRPatcher", the launcher's own version rather than
             // the game's.
-            var sVersion = GetWebRequest("https://glogin.launcher.example/gameLogin/getversion?targetEnv=" + GetTargetEnv() + "Patcher");
+            var sVersion = GetWebRequest(Settings.Default.LoginAddress + "/getversion?targetEnv=" + GetTargetEnv() + "Patcher");
             var remoteList = sVersion.Split('{', '}', ':');
             if (remoteList.Length < 3)
             {

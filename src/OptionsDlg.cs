@@ -96,6 +96,7 @@ namespace PantheonLauncher
             int max;
             if (int.TryParse(Connections.Text, out max) && max > 0)
             {
+                System.Net.ServicePointManager.DefaultConnectionLimit = max;
             }
         }
     }

@@ -8,7 +8,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using FileDownloader;
+using static PantheonLauncher.FileDownloader;
 using CircularProgressBar;
 using System.Windows.Forms.DataVisualization.Charting;
 

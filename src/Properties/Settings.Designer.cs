@@ -96,5 +96,23 @@ namespace PantheonLauncher.Properties {
                 this["MaxSpeed"] = value;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://glogin.launcher.example/gameLogin")]
+        public string LoginAddress {
+            get {
+                return ((string)(this["LoginAddress"]));
+            }
+        }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://builds.example/gamebuilds/stash/ptr/")]
+        public string BuildsAddress {
+            get {
+                return ((string)(this["BuildsAddress"]));
+            }
+        }
     }
 }
