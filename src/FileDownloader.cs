@@ -818,7 +818,7 @@ namespace PantheonLauncher
         /// little-endian. Example: bytes 01 02 03 04 give 0x04030201. A "busy" line is logged every
         /// 10 seconds.
         /// </summary>
-        private static uint GetFileHash(string filePath)
+        internal static uint GetFileHash(string filePath)
         {
             if (!File.Exists(filePath))
             {
