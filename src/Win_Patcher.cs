@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json;
+
+namespace PantheonLauncher
+{
+    /// <summary>
+    /// Verifies and repairs an installed build file by file: every file whose hash differs from the
+    /// build's manifest gets a FileDownloader, which applies the file's deltas, and files the game
+    /// folder lacks come from the build's newfiles pack.
+    /// </summary>
+    public class Win_Patcher
+    {
+        private CircularProgressBar.CircularProgressBar progressBar;
+        private Label statusLabel;
+        private Label toGo;
+        private int filesDone;
+        private int filesTotal;
+
+        public void Run(Globals.VersionManifest2 local, string latestVersion, CircularProgressBar.CircularProgressBar progressBar, Label statusLabel, Label dataRate, Label toGo, Action onDone)
+        {
+            this.progressBar = progressBar;
+            this.statusLabel = statusLabel;
+            this.toGo = toGo;
+
+            // Runs on a thread pool thread and returns at once, like Win_PatchNew.Run.
+            Task.Run(() =>
+            {
+                string versionRequest = Globals.GetWebRequest(Globals.GetTargetBlobPrefix() + latestVersion + "/manifest2.txt", 4, false);
+
+                Globals.VersionManifest2 remote = string.IsNullOrEmpty(versionRequest) ? null : JsonConvert.DeserializeObject<Globals.VersionManifest2>(versionRequest);
+
+                if (remote == null)
+                {
+                    Console.WriteLine(latestVersion + " file manifest not available.");
+
+                    onDone();
+                    return;
+                }
+
+                Globals.FATAL_ERROR = false;
+                ChunkDownloader.ResetAll();
+                FileDownloader.ResetAll();
+
+                ControlExtensions.UpdateTextThreadSafe(statusLabel, "Repairing files...");
+
+                List<FileDownloader> downloaders = new List<FileDownloader>();
+                bool anyAbsent = false;
+
+                foreach (Globals.VersionFileData remoteFile in remote.Files)
+                {
+                    Globals.VersionFileData localFile = local.Files.FirstOrDefault(o => string.Equals(o.FilePath.Replace('\\', '/'), remoteFile.FilePath.Replace('\\', '/'), StringComparison.OrdinalIgnoreCase));
+
+                    if (localFile == null)
+                    {
+                        anyAbsent = true;
+                    }
+                    else if (localFile.Hash != remoteFile.Hash)
+                    {
+                        downloaders.Add(new FileDownloader(this, localFile.Hash, remoteFile));
+                    }
+                }
+
+                filesDone = 0;
+                filesTotal = downloaders.Count;
+
+                int blocks = anyAbsent ? new Win_PatchNew().DownloadPack(latestVersion, 0, 0).blockCount : 0;
+
+                foreach (FileDownloader downloader in downloaders)
+                {
+                    downloader.Prime(false);
+                }
+
+                DateTime dataRateUpdate = DateTime.Now;
+
+                while (!Globals.ABORT && (filesDone < filesTotal || ChunkDownloader.inQueue.Count > 0 || ChunkDownloader.tasks.Count > 0 || ChunkDownloader.busy.Count > 0))
+                {
+                    ChunkDownloader.Tick();
+
+                    // DownloadedBytes holds about two seconds of data here, as in Win_PatchNew.
+                    if (DateTime.Now > dataRateUpdate)
+                    {
+                        ControlExtensions.UpdateTextThreadSafe(dataRate, Globals.GetSizeStr(ChunkDownloader.DownloadedBytes / 2) + "/s");
+                        ChunkDownloader.DownloadedBytes = 0;
+                        dataRateUpdate = DateTime.Now.AddSeconds(2.0d);
+                    }
+
+                    Thread.Sleep(100);
+                }
+
+                ControlExtensions.UpdateTextThreadSafe(dataRate, "");
+
+                if (blocks > 0 && !Globals.ABORT)
+                {
+                    new Win_PatchNew().ExtractingPack(latestVersion, blocks, 0, progressBar, toGo);
+                }
+
+                onDone();
+            }).ConfigureAwait(false);
+        }
+
+        public void OnFileUpdated(FileDownloader file, float progress, int stage, int index, int total)
+        {
+            string step = stage == 1 ? $"Patching {index}/{total}" : "Checking hash";
+
+            ControlExtensions.UpdateTextThreadSafe(statusLabel, $"{System.IO.Path.GetFileName(file.GetRemote().FilePath)}: {step}");
+        }
+
+        public void OnFileDownloaded(FileDownloader file)
+        {
+            int done = Interlocked.Increment(ref filesDone);
+
+            ControlExtensions.UpdateTextThreadSafe(toGo, $"{done}/{filesTotal} files");
+
+            MethodInvoker update = () =>
+            {
+                progressBar.Visible = true;
+                progressBar.Value = Math.Min(100, done * 100 / Math.Max(1, filesTotal));
+            };
+
+            if (progressBar.InvokeRequired)
+            {
+                progressBar.Invoke(update);
+            }
+            else
+            {
+                update();
+            }
+        }
+    }
+}
