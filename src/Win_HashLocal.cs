@@ -284,10 +284,10 @@ namespace PantheonLauncher
                 // This copies the loop variable so each task reads its own index. The for variable
                 // is shared across iterations.
                 var index = i;
+                var entry = allFiles[index];
+                while (fileDic.TryAdd(entry, entry) == false) Thread.Sleep(100);
                 var task = Task.Run(() =>
                 {
-                    var entry = allFiles[index];
-                    while (fileDic.TryAdd(entry, entry) == false) Thread.Sleep(100);
 
                     var fileSize = (new FileInfo(entry)).Length;
                     using (var fs = new FileStream(entry, FileMode.Open, FileAccess.Read))
@@ -313,8 +313,9 @@ namespace PantheonLauncher
                 taskList.Add(task);
 
                 var timeOut = DateTime.Now.AddSeconds(10);
-                // This caps how far queuing runs ahead of hashing. Each task puts its path in
-                // fileDic while it works, and queuing pauses while more than 32 are in there.
+                // This caps how far queuing runs ahead of hashing. Each path is put in fileDic
+                // as its task is queued and stays until the task is done, and queuing pauses
+                // while more than 32 are in there.
                 // Every 10 seconds it logs the files still busy.
                 while (fileDic.Count > 32)
                 {
