@@ -73,6 +73,10 @@ namespace PantheonLauncher
                         line = sr.ReadLine();
                     }
 
+                    // Closing the reader closes the response, which frees its connection for the
+                    // next request (Mono keeps it until then).
+                    sr.Close();
+
                     return ret.Trim('\n');
                 }
                 catch (Exception e)
