@@ -587,7 +587,7 @@ namespace PantheonLauncher
       }
     }
 
-    private static void ClearDataRate(Label dataRate)
+    internal static void ClearDataRate(Label dataRate)
     {
       if (dataRate.InvokeRequired)
       {
@@ -620,7 +620,7 @@ namespace PantheonLauncher
     /// <summary>
     /// Integer percentage: 3 of 8 gives 37. Math.Max guards a zero total.
     /// </summary>
-    private static void UpdateProgressBar(CircularProgressBar.CircularProgressBar progressBar, long downloadSize, long totalPackSize)
+    internal static void UpdateProgressBar(CircularProgressBar.CircularProgressBar progressBar, long downloadSize, long totalPackSize)
     {
       if (progressBar.InvokeRequired)
       {
@@ -669,7 +669,7 @@ namespace PantheonLauncher
       }
     }
 
-    private static void UpdateDataRate(Label dataRate)
+    internal static void UpdateDataRate(Label dataRate)
     {
       if (dataRate.InvokeRequired)
       {

@@ -46,7 +46,7 @@ namespace PantheonLauncher
                 ChunkDownloader.ResetAll();
                 FileDownloader.ResetAll();
 
-                ControlExtensions.UpdateTextThreadSafe(statusLabel, "Repairing files...");
+                statusLabel.UpdateTextThreadSafe("Repairing files...");
 
                 List<FileDownloader> downloaders = new List<FileDownloader>();
                 bool anyAbsent = false;
@@ -84,7 +84,7 @@ namespace PantheonLauncher
                     // DownloadedBytes holds about two seconds of data here, as in Win_PatchNew.
                     if (DateTime.Now > dataRateUpdate)
                     {
-                        ControlExtensions.UpdateTextThreadSafe(dataRate, Globals.GetSizeStr(ChunkDownloader.DownloadedBytes / 2) + "/s");
+                        Win_PatchNew.UpdateDataRate(dataRate);
                         ChunkDownloader.DownloadedBytes = 0;
                         dataRateUpdate = DateTime.Now.AddSeconds(2.0d);
                     }
@@ -92,7 +92,7 @@ namespace PantheonLauncher
                     Thread.Sleep(100);
                 }
 
-                ControlExtensions.UpdateTextThreadSafe(dataRate, "");
+                Win_PatchNew.ClearDataRate(dataRate);
 
                 if (blocks > 0 && !Globals.ABORT)
                 {
@@ -107,29 +107,16 @@ namespace PantheonLauncher
         {
             string step = stage == 1 ? $"Patching {index}/{total}" : "Checking hash";
 
-            ControlExtensions.UpdateTextThreadSafe(statusLabel, $"{System.IO.Path.GetFileName(file.GetRemote().FilePath)}: {step}");
+            statusLabel.UpdateTextThreadSafe($"{System.IO.Path.GetFileName(file.GetRemote().FilePath)}: {step}");
         }
 
         public void OnFileDownloaded(FileDownloader file)
         {
             int done = Interlocked.Increment(ref filesDone);
 
-            ControlExtensions.UpdateTextThreadSafe(toGo, $"{done}/{filesTotal} files");
+            toGo.UpdateTextThreadSafe($"{done}/{filesTotal} files");
 
-            MethodInvoker update = () =>
-            {
-                progressBar.Visible = true;
-                progressBar.Value = Math.Min(100, done * 100 / Math.Max(1, filesTotal));
-            };
-
-            if (progressBar.InvokeRequired)
-            {
-                progressBar.Invoke(update);
-            }
-            else
-            {
-                update();
-            }
+            Win_PatchNew.UpdateProgressBar(progressBar, done, filesTotal);
         }
     }
 }
