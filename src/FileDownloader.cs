@@ -202,9 +202,16 @@ namespace PantheonLauncher
             }
 
             // Only the callback that removes the last pending chunk goes on to join and patch.
-            if (_downloadedSegments.Any())
+            // Callbacks run at once on threads of their own, so two can both find no chunk left:
+            // the first to lock the file goes on.
+            lock (_downloadedSegments)
             {
-                return;
+                if (_downloadedSegments.Any() || LockFile)
+                {
+                    return;
+                }
+
+                LockFile = true;
             }
 
             // Waits until the shared ChunkDownloader queues are empty, which covers downloads for
@@ -249,8 +256,6 @@ namespace PantheonLauncher
             {
                 Console.WriteLine("[" + System.IO.Path.GetFileName(chunk.fullSavePath) + "] All segments downloaded.");
             }
-
-            LockFile = true;
 
             // Counts one step per segment plus one per delta. Example: two deltas with 3 and 2
             // segments give 3 + 2 + 2 = 7.
