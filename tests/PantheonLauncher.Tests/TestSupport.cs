@@ -62,9 +62,17 @@ namespace PantheonLauncher.Tests
             var ready = new ManualResetEventSlim();
             var thread = new Thread(() =>
             {
-                control = new Control();
-                IntPtr handle = control.Handle;
-                ready.Set();
+                try
+                {
+                    control = new Control();
+                    IntPtr handle = control.Handle;
+                }
+                finally
+                {
+                    // Without a display the tests then fail rather than wait for ever.
+                    ready.Set();
+                }
+
                 Application.Run();
             }) { IsBackground = true };
             thread.SetApartmentState(ApartmentState.STA);
