@@ -51,9 +51,14 @@ namespace PantheonLauncher
                 List<FileDownloader> downloaders = new List<FileDownloader>();
                 bool anyAbsent = false;
 
+                // Local files by path with '/', any case; the first of paths that differ only in case.
+                Dictionary<string, Globals.VersionFileData> localFiles = local.Files
+                    .GroupBy(o => o.FilePath.Replace('\\', '/'), StringComparer.OrdinalIgnoreCase)
+                    .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+
                 foreach (Globals.VersionFileData remoteFile in remote.Files)
                 {
-                    Globals.VersionFileData localFile = local.Files.FirstOrDefault(o => string.Equals(o.FilePath.Replace('\\', '/'), remoteFile.FilePath.Replace('\\', '/'), StringComparison.OrdinalIgnoreCase));
+                    localFiles.TryGetValue(remoteFile.FilePath.Replace('\\', '/'), out Globals.VersionFileData localFile);
 
                     if (localFile == null)
                     {
