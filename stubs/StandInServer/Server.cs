@@ -6,6 +6,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -23,6 +24,8 @@ namespace StandInServer
         private readonly HttpListener listener = new HttpListener();
         private readonly Dictionary<string, string> accounts;
         private readonly string launcherVersion;
+        // Name -> address of each game server that GetServerList answers with, in order.
+        private readonly List<KeyValuePair<string, string>> servers;
         private readonly RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
         // Login id (from Meet) -> account name (from ExchangeName, "" until then).
         private readonly ConcurrentDictionary<string, string> logins = new ConcurrentDictionary<string, string>();
@@ -33,11 +36,12 @@ namespace StandInServer
         public string LoginAddress { get; }
         public string BuildsAddress { get; }
 
-        public Server(int port, string buildsDir, IDictionary<string, string> accounts, string launcherVersion = "187", int chunkSize = 256)
+        public Server(int port, string buildsDir, IDictionary<string, string> accounts, string launcherVersion = "187", int chunkSize = 256, IEnumerable<KeyValuePair<string, string>> servers = null)
         {
             Builds = new BuildStore(buildsDir, chunkSize);
             this.accounts = new Dictionary<string, string>(accounts);
             this.launcherVersion = launcherVersion;
+            this.servers = (servers ?? new[] { new KeyValuePair<string, string>("Stand-in", "localhost:7777") }).ToList();
 
             string root = "http://127.0.0.1:" + port + "/";
             LoginAddress = root + "gameLogin";
@@ -178,10 +182,8 @@ namespace StandInServer
                         return "";
                     }
 
-                    return JsonConvert.SerializeObject(new[]
-                    {
-                        new { ServerName = "Stand-in", ServerAddress = "localhost:7777", ServerLoad = "Low", ServerLoadValue = 0, ServerVersion = Builds.Latest }
-                    });
+                    return JsonConvert.SerializeObject(servers.Select(s =>
+                        new { ServerName = s.Key, ServerAddress = s.Value, ServerLoad = "Low", ServerLoadValue = 0, ServerVersion = Builds.Latest }));
             }
 
             return null;

@@ -79,10 +79,14 @@ namespace PantheonLauncher.Tests
                 Assert.Equal(Files(Path.Combine(Builds, "1.0.0.2")), Files(Globals.AppPath));
                 Assert.True(OnUi(form, () => Find<Button>(form, "playBtn").Enabled));
 
-                form.Invoke(new MethodInvoker(() => Find<Button>(form, "playBtn").PerformClick()));
+                form.Invoke(new MethodInvoker(() =>
+                {
+                    Find<ListBox>(form, "serverList").SelectedIndex = 1;
+                    Find<Button>(form, "playBtn").PerformClick();
+                }));
                 string played = Path.Combine(Globals.AppPath, "played.txt");
                 WaitFor(form, () => File.Exists(played));
-                Assert.Matches("^-session [0-9a-f-]{36} -server localhost:7777", File.ReadAllText(played));
+                Assert.Matches("^-session [0-9a-f-]{36} -server localhost:7778", File.ReadAllText(played));
             });
         }
 

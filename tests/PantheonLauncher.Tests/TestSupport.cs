@@ -83,7 +83,8 @@ namespace PantheonLauncher.Tests
 
         public static Server StartServer(string builds)
         {
-            return new Server(FreePort(), builds, new Dictionary<string, string> { ["player"] = "secret" });
+            var servers = new[] { new KeyValuePair<string, string>("Stand-in", "localhost:7777"), new KeyValuePair<string, string>("Second", "localhost:7778") };
+            return new Server(FreePort(), builds, new Dictionary<string, string> { ["player"] = "secret" }, servers: servers);
         }
 
         protected static void PointAt(Server server)
