@@ -64,7 +64,11 @@ namespace PantheonLauncher
                 folder.Description = "Select location for the game";
                 folder.ShowNewFolderButton = true;
 
-                if (folder.ShowDialog() == DialogResult.OK && !string.IsNullOrWhiteSpace(folder.SelectedPath))
+                // timer1 brings this form to the front on each tick, which under Mono hides the dialog.
+                timer1.Stop();
+                DialogResult result = folder.ShowDialog();
+                timer1.Start();
+                if (result == DialogResult.OK && !string.IsNullOrWhiteSpace(folder.SelectedPath))
                 {
                     string selectedPath = folder.SelectedPath;
                     AppLocationLabel.Text = selectedPath;
