@@ -24,6 +24,12 @@ namespace PantheonLauncher
 
         private void Form1_Load(object sender, EventArgs e)
         {
+            // Mono saves a user setting left at its default as "", so an empty AppPath gets its default back.
+            if (Settings.Default.AppPath == "")
+            {
+                Settings.Default.AppPath = (string)Settings.Default.Properties["AppPath"].DefaultValue;
+            }
+
             // CheckForValidInstallLocation needs a rooted path.
             Globals.AppPath = Path.GetFullPath(Settings.Default.AppPath);
             Globals.TempPath = Path.Combine(Globals.GetEXEPath(), "Temp");
