@@ -81,9 +81,9 @@ namespace PantheonSOA
             this.ServerList = null;
             this.GameSessionGUID = null;
 
-            // Each of the four inputs must be at least 2 characters long. Otherwise the failure is
-            // reported through Finished and no request is sent.
-            if (this.UserName.Length < 2 || this.Password.Length < 2 | this.MACAddress.Length < 2 | this.DeviceIdentifier.Length < 2)
+            // Each of the four inputs must be at least 2 characters long; null counts as empty.
+            // Otherwise the failure is reported through Finished and no request is sent.
+            if ((this.UserName ?? "").Length < 2 || (this.Password ?? "").Length < 2 | (this.MACAddress ?? "").Length < 2 | (this.DeviceIdentifier ?? "").Length < 2)
             {
                 this._loginState.Code = -1;
                 this._loginState.Value = "Authenticate";
@@ -439,7 +439,9 @@ namespace PantheonSOA
         // Event Handlers
         private void Client_MeetAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            // A request that failed (no connection, an HTTP error status) has no Result; it is
+            // reported as Code -1 with the error's message.
+            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
             // Code 1 is the only success value. On success, Value holds the login id for the
             // following stages.
             if (backData.Code == 1)
@@ -470,7 +472,7 @@ namespace PantheonSOA
         }
         private void Client_GreetAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
             if (backData.Code == 1)
             {
                 // Value holds the public key at this stage. Both exchange requests encrypt with
@@ -499,7 +501,7 @@ namespace PantheonSOA
         }
         private void Client_ExchangeNameAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
             if (backData.Code == 1)
             {
                 this._exchangeNameAsyncSuccess = true;
@@ -525,7 +527,7 @@ namespace PantheonSOA
         }
         private void Client_ExchangeCredentialsAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
             if (backData.Code == 1)
             {
                 // Stored before GetServerListAsync, whose guard requires this value to be longer
@@ -558,7 +560,7 @@ namespace PantheonSOA
 
         private void Client_MeetCuteAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
             if (backData.Code == 1)
             {
                 this._meetAsyncSuccess = true;
@@ -586,10 +588,12 @@ namespace PantheonSOA
 
         private void Client_GetServerListAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSServerList[] serverListData = JsonConvert.DeserializeObject<PWSServerList[]>(e.Result);
+            // A failed request counts as an empty body.
+            string result = e.Error != null ? "" : e.Result;
+            PWSServerList[] serverListData = JsonConvert.DeserializeObject<PWSServerList[]>(result);
             // An empty response body is reported as "Invalid server list." with code -1. Any
             // non-empty body keeps the success state recorded by ExchangeCredentials.
-            if (e.Result.Length > 0)
+            if (result.Length > 0)
             {
                 this.ServerList = serverListData;
 

@@ -135,6 +135,8 @@ namespace PantheonLauncher.Tests
         [InlineData("ExchangeName", -1, "Invalid username or password.")]
         [InlineData("ExchangeCredentials", -1, "Refused.")]
         [InlineData("GetServerList", 0, "Invalid server list.")]
+        [InlineData("Meet", 404, "Connection Error (Network)")]
+        [InlineData("GetServerList", 404, "Invalid server list.")]
         public void ConnectivityReportsTheMessageOfTheStageThatFailed(string failingStage, int code, string expected)
         {
             string publicKey = new RSACryptoServiceProvider(1024).ToXmlString(false);
@@ -142,13 +144,20 @@ namespace PantheonLauncher.Tests
 
             using (var server = new ScriptedServer())
             {
+                // Code 404 leaves the failing stage unanswered, so its request fails with that HTTP status.
                 foreach (var (stage, value) in values)
                 {
                     bool fails = stage == failingStage;
-                    server.Answer("/login/" + stage, JsonConvert.SerializeObject(new { Code = fails ? code : 1, Message = fails ? "Refused." : "", Value = value }));
+                    if (!fails || code != 404)
+                    {
+                        server.Answer("/login/" + stage, JsonConvert.SerializeObject(new { Code = fails ? code : 1, Message = fails ? "Refused." : "", Value = value }));
+                    }
                 }
 
-                server.Answer("/login/GetServerList", failingStage == "GetServerList" ? "" : "[{\"ServerName\":\"S\"}]");
+                if (failingStage != "GetServerList" || code != 404)
+                {
+                    server.Answer("/login/GetServerList", failingStage == "GetServerList" ? "" : "[{\"ServerName\":\"S\"}]");
+                }
 
                 LoginFinishedEventArgs result = null;
                 var finished = new ManualResetEventSlim();
