@@ -311,10 +311,9 @@ namespace PantheonLauncher
                         return;
                     }
 
+                    // The patcher is told once, after the task.
                     if (Globals.FATAL_ERROR)
                     {
-                        patcher.OnFileDownloaded(this);
-
                         return;
                     }
 
@@ -451,6 +450,15 @@ namespace PantheonLauncher
                 {
                     SafeMove(segmentFilesPath + ".p0", segmentFilesPath + ".tmp");
 
+                    // A source with no delta after it is checked against its own hash here.
+                    if (deltasToDownload.Count == 1 && GetFileHash(segmentFilesPath + ".tmp") != deltasToDownload[0].Hash)
+                    {
+                        Console.WriteLine(string.Format("[{0}] Error: Source failed hash check", System.IO.Path.GetFileName(savePath)));
+                        Globals.FATAL_ERROR = true;
+
+                        return;
+                    }
+
                     baseFileCopied = true;
                     startPosition = 1;
 
@@ -467,8 +475,6 @@ namespace PantheonLauncher
                 {
                     Console.WriteLine("[" + System.IO.Path.GetFileName(savePath) + "] Error: No base file found <<<<<<<<<<<<<<<<<<<<<");
                     Globals.FATAL_ERROR = true;
-
-                    patcher.OnFileDownloaded(this);
 
                     return;
                 }
@@ -577,8 +583,6 @@ namespace PantheonLauncher
                         Console.WriteLine(string.Format("[{0}] Error: Patch {1} failed to apply", savePath, i));
                         Globals.FATAL_ERROR = true;
 
-                        patcher.OnFileDownloaded(this);
-
                         return;
                     }
 
@@ -605,8 +609,6 @@ namespace PantheonLauncher
                                 {
                                     Console.WriteLine(string.Format("[{0}] Error: Patch {1} failed hash check", System.IO.Path.GetFileName(savePath), i));
                                     Globals.FATAL_ERROR = true;
-
-                                    patcher.OnFileDownloaded(this);
 
                                     break;
                                 }
@@ -635,6 +637,19 @@ namespace PantheonLauncher
             while (!task2.GetAwaiter().IsCompleted)
             {
                 Thread.Sleep(100);
+            }
+
+            // A task that threw, such as a failed copy of the local base file, is a fatal error,
+            // so the installed file is kept.
+            try
+            {
+                task2.GetAwaiter().GetResult();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("[" + System.IO.Path.GetFileName(savePath) + "] Error patching");
+                Console.WriteLine(e.ToString());
+                Globals.FATAL_ERROR = true;
             }
 
             if (Globals.ABORT)

@@ -70,7 +70,7 @@ namespace PantheonLauncher
             Segments.Name = "Segments";
             Segments.Size = new global::System.Drawing.Size(73, 20);
             Segments.TabIndex = 2;
-            Segments.Text = "8";
+            Segments.Text = global::PantheonLauncher.Properties.Settings.Default.MaxThreads.ToString();
             Segments.TextChanged += new global::System.EventHandler(Segments_TextChanged);
             label2.AutoSize = true;
             label2.Location = new global::System.Drawing.Point(89, 53);

@@ -132,7 +132,18 @@ namespace PantheonLauncher
             // result callback is then invoked from a background thread.
             Task.Run(() =>
             {
-                LocalVersion = BuildCRCManifest(Globals.AppPath);
+                try
+                {
+                    LocalVersion = BuildCRCManifest(Globals.AppPath);
+                }
+                catch (Exception e)
+                {
+                    // A manifest that cannot be built is handed on empty, and the counters end
+                    // the polling loop below.
+                    Console.WriteLine(e.ToString());
+                    LocalVersion = new Globals.VersionManifest2();
+                    FileCounter = TotalFileCounter = 1;
+                }
 
             }).ConfigureAwait(false);
 
@@ -246,14 +257,14 @@ namespace PantheonLauncher
         {
             var hashFunction = xxHashFactory.Instance.Create();
             Globals.VersionManifest2 result = new Globals.VersionManifest2();
-            // Version.txt is JSON whose Value becomes BuildNumber. Without the file, BuildNumber
-            // stays null.
+            // Version.txt is JSON whose Value becomes BuildNumber. Without the file, or when it is
+            // empty or null, BuildNumber stays null.
             string pantheonBuild = Path.Combine(path, "Pantheon_Data\\StreamingAssets\\Version.txt");
             if (File.Exists(pantheonBuild))
             {
                 var raw = File.ReadAllText(pantheonBuild);
                 PantheonBuildVersion version = JsonConvert.DeserializeObject<PantheonBuildVersion>(raw);
-                result.BuildNumber = version.Value;
+                result.BuildNumber = version?.Value;
             }
             var tempList = new ConcurrentBag<Globals.VersionFileData>();
 
@@ -288,26 +299,31 @@ namespace PantheonLauncher
                 while (fileDic.TryAdd(entry, entry) == false) Thread.Sleep(100);
                 var task = Task.Run(() =>
                 {
-
-                    var fileSize = (new FileInfo(entry)).Length;
-                    using (var fs = new FileStream(entry, FileMode.Open, FileAccess.Read))
+                    // A file that cannot be read (locked, or gone) is left out of the manifest,
+                    // and its path still leaves fileDic.
+                    try
                     {
-                        byte[] hashcode = hashFunction.ComputeHash(fs).Hash;
-                        // The first four digest bytes are read little-endian into the uint, so
-                        // bytes 78 56 34 12 give 0x12345678.
-                        uint hash = (uint)(((((hashcode[0]) | (hashcode[1] << 8)) | (hashcode[2] << 16)) | (hashcode[3] << 24)));
-                        tempList.Add(
-                            new Globals.VersionFileData()
-                            {
-                                Hash = hash,
-                                FileLength = new FileInfo(entry).Length,
-                                FilePath = entry.Replace(path, "").Substring(1)
-                            });
-                        
-                        FileCounter++;
+                        var fileSize = (new FileInfo(entry)).Length;
+                        using (var fs = new FileStream(entry, FileMode.Open, FileAccess.Read))
+                        {
+                            byte[] hashcode = hashFunction.ComputeHash(fs).Hash;
+                            // The first four digest bytes are read little-endian into the uint, so
+                            // bytes 78 56 34 12 give 0x12345678.
+                            uint hash = (uint)(((((hashcode[0]) | (hashcode[1] << 8)) | (hashcode[2] << 16)) | (hashcode[3] << 24)));
+                            tempList.Add(
+                                new Globals.VersionFileData()
+                                {
+                                    Hash = hash,
+                                    FileLength = new FileInfo(entry).Length,
+                                    FilePath = entry.Replace(path, "").Substring(1)
+                                });
 
+                            Interlocked.Increment(ref FileCounter);
+                        }
+                    }
+                    finally
+                    {
                         while (fileDic.TryRemove(entry, out _) == false) Thread.Sleep(100);
-
                     }
                 });
                 taskList.Add(task);
@@ -333,8 +349,8 @@ namespace PantheonLauncher
 
             var wait = DateTime.Now.AddSeconds(10);
 
-            // Each task removes its path only after adding its result to tempList. An empty
-            // fileDic is how the end of hashing is detected.
+            // Each task removes its path only after adding its result to tempList, or after
+            // failing to read the file. An empty fileDic is how the end of hashing is detected.
             while (fileDic.Count > 0)
             {
                 if (DateTime.Now > wait)

@@ -37,6 +37,9 @@ namespace PantheonLauncher
       // goes through Invoke. Success and each handled failure end with onDone.
       Task.Run(() =>
       {
+        // Only a failure of this update counts in onDone's caller.
+        Globals.FATAL_ERROR = false;
+
         string versionRequest = Globals.GetWebRequest(Globals.GetTargetBlobPrefix() + latestVersion + "/manifest.txt", 4, false);
 
         NewManifest manifest = null;
@@ -464,7 +467,22 @@ namespace PantheonLauncher
         {
         }
 
-        ExtractFullPackToGameFolder(progressBar, statusLabel, toGo, newerVersionBin);
+        try
+        {
+          ExtractFullPackToGameFolder(progressBar, statusLabel, toGo, newerVersionBin);
+        }
+        catch (Exception e)
+        {
+          // A file that cannot be written ends the update here as a failure, even when
+          // Version.txt is already in place; onDone still runs.
+          Globals.FATAL_ERROR = true;
+
+          Console.WriteLine("-------------");
+          Console.WriteLine(latestVersion + " Error extracting pack");
+          Console.WriteLine(e.ToString());
+          Console.WriteLine("-------------");
+        }
+
         UpdateToGo(toGo, 0);
 
         onDone();

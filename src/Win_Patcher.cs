@@ -101,7 +101,16 @@ namespace PantheonLauncher
 
                 if (blocks > 0 && !Globals.ABORT)
                 {
-                    new Win_PatchNew().ExtractingPack(latestVersion, blocks, 0, progressBar, toGo);
+                    // A file that cannot be written is a fatal error; onDone still runs.
+                    try
+                    {
+                        new Win_PatchNew().ExtractingPack(latestVersion, blocks, 0, progressBar, toGo);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.WriteLine(e.ToString());
+                        Globals.FATAL_ERROR = true;
+                    }
                 }
 
                 onDone();

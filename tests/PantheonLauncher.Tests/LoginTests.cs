@@ -126,6 +126,11 @@ namespace PantheonLauncher.Tests
                 segments.Text = "33";
                 Assert.Equal(16, Settings.Default.MaxThreads);
             }
+
+            using (var reopened = new OptionsDlg(Settings.Default.MaxSpeed, 0, null, null))
+            {
+                Assert.Equal("16", Find<TextBox>(reopened, "Segments").Text);
+            }
         }
 
         [Theory]

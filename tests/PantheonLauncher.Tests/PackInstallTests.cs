@@ -66,6 +66,17 @@ namespace PantheonLauncher.Tests
         }
 
         [Fact]
+        public void RunEndsAsAFailureWhenAFileOfThePackCannotBeWritten()
+        {
+            // A folder stands where the pack puts a file.
+            Directory.CreateDirectory(Path.Combine(Globals.AppPath, "Pantheon_Data", "readme.txt"));
+
+            InstallWithPacks("1.0.0.2", "0.0.0");
+
+            Assert.True(Globals.FATAL_ERROR);
+        }
+
+        [Fact]
         public void ChunkDownloaderFetchesABlobThatFailsItsHashAgain()
         {
             byte[] good = Encoding.UTF8.GetBytes("the chunk as stored");

@@ -1,5 +1,8 @@
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -41,6 +44,66 @@ namespace PantheonLauncher.Tests
                 remote.Files.Select(f => f.FilePath + " " + f.Hash).OrderBy(f => f),
                 LocalManifest().Files.Select(f => f.FilePath.Replace('\\', '/') + " " + f.Hash).OrderBy(f => f));
             Assert.Equal(Files(Path.Combine(Builds, "1.0.0.2")), Files(Globals.AppPath));
+        }
+
+        [Fact]
+        public void RunEndsWhenTheGameFolderCannotBeReadOrWritten()
+        {
+            DirectoryCopier.CopyDirectory(Path.Combine(Builds, "1.0.0.2"), Globals.AppPath, true);
+            string data = Path.Combine(Globals.AppPath, "Pantheon_Data");
+
+            // A file that another program holds open is left out of the manifest.
+            using (new FileStream(Path.Combine(data, "world.txt"), FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.DoesNotContain(LocalManifest().Files, f => f.FilePath.EndsWith("world.txt"));
+            }
+
+            // A folder that stands where a missing file goes fails the repair.
+            File.Delete(Path.Combine(data, "new.txt"));
+            Directory.CreateDirectory(Path.Combine(data, "new.txt"));
+            Verify("1.0.0.2");
+            Assert.True(Globals.FATAL_ERROR);
+
+            // A Version.txt that is not JSON gives an empty manifest.
+            File.WriteAllText(Path.Combine(data, "StreamingAssets", "Version.txt"), "{");
+            Assert.Empty(LocalManifest().Files);
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void AFileThatCannotBePatchedIsAFatalErrorCountedOnceAndKept(bool locked)
+        {
+            // x has one delta after the local content, and the delta as served is damaged.
+            var file = new Globals.VersionFileData { FilePath = "x", Hash = 2 };
+            file.History.Add(new Globals.VersionFileHistory { VersionPath = "1.0.0.1/files/x", Hash = 1, Segments = { 1 } });
+            file.History.Add(new Globals.VersionFileHistory { VersionPath = "1.0.0.2/deltas/x", Hash = 2, Segments = { 1 } });
+            var local = new Globals.VersionManifest2();
+            local.Files.Add(new Globals.VersionFileData { FilePath = "x", Hash = 1 });
+            string x = Path.Combine(Globals.AppPath, "x");
+            Directory.CreateDirectory(Globals.AppPath);
+            File.WriteAllText(x, "base");
+            var delta = new MemoryStream();
+            using (var gzip = new GZipStream(delta, CompressionMode.Compress))
+            {
+                gzip.Write(Encoding.UTF8.GetBytes("not a delta"), 0, 11);
+            }
+
+            using (var server = new ScriptedServer())
+            using (locked ? new FileStream(x, FileMode.Open, FileAccess.Read, FileShare.None) : null)
+            {
+                server.Answer("/1.0.0.2/manifest2.txt", JsonConvert.SerializeObject(new Globals.VersionManifest2 { BuildNumber = "1.0.0.2", Files = { file } }));
+                server.Answer("/1.0.0.2/deltas/x.0", delta.ToArray());
+                Properties.Settings.Default["BuildsAddress"] = server.Address;
+
+                RunToEnd(onDone => new Win_Patcher().Run(local, "1.0.0.2", ProgressBar, Status, DataRate, ToGo, onDone));
+            }
+
+            // A second notice of the same file would come within the patcher's next poll.
+            Thread.Sleep(1000);
+            Assert.True(Globals.FATAL_ERROR);
+            Assert.Equal("1/1 files", ToGo.Text);
+            Assert.Equal("base", File.ReadAllText(x));
         }
 
         [Fact]
