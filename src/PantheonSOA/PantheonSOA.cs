@@ -436,12 +436,19 @@ namespace PantheonSOA
             return success;
         }
 
+        /// <summary>
+        /// A request that failed (no connection, an HTTP error status) has no Result; it is read
+        /// as Code -1 with the error's message.
+        /// </summary>
+        private static PWSReturnValue ReadReturnValue(UploadStringCompletedEventArgs e)
+        {
+            return e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+        }
+
         // Event Handlers
         private void Client_MeetAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            // A request that failed (no connection, an HTTP error status) has no Result; it is
-            // reported as Code -1 with the error's message.
-            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = ReadReturnValue(e);
             // Code 1 is the only success value. On success, Value holds the login id for the
             // following stages.
             if (backData.Code == 1)
@@ -472,7 +479,7 @@ namespace PantheonSOA
         }
         private void Client_GreetAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = ReadReturnValue(e);
             if (backData.Code == 1)
             {
                 // Value holds the public key at this stage. Both exchange requests encrypt with
@@ -501,7 +508,7 @@ namespace PantheonSOA
         }
         private void Client_ExchangeNameAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = ReadReturnValue(e);
             if (backData.Code == 1)
             {
                 this._exchangeNameAsyncSuccess = true;
@@ -527,7 +534,7 @@ namespace PantheonSOA
         }
         private void Client_ExchangeCredentialsAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = ReadReturnValue(e);
             if (backData.Code == 1)
             {
                 // Stored before GetServerListAsync, whose guard requires this value to be longer
@@ -560,7 +567,7 @@ namespace PantheonSOA
 
         private void Client_MeetCuteAsyncCompleted(Object sender, UploadStringCompletedEventArgs e)
         {
-            PWSReturnValue backData = e.Error != null ? new PWSReturnValue { Code = -1, Message = e.Error.Message } : JsonConvert.DeserializeObject<PWSReturnValue>(e.Result);
+            PWSReturnValue backData = ReadReturnValue(e);
             if (backData.Code == 1)
             {
                 this._meetAsyncSuccess = true;
