@@ -519,10 +519,8 @@ namespace PantheonLauncher
                     {
                         try
                         {
-                            DeltaBuilder deltaB = new DeltaBuilder(4194304);
-
-                            ConsoleProgressReporter that = new ConsoleProgressReporter();
-                            that.FilePath = savePath;
+                            ConsoleProgressReporter progressReporter = new ConsoleProgressReporter();
+                            progressReporter.FilePath = savePath;
 
                             // A failed delete is ignored, because FileMode.Create below truncates
                             // the file anyway.
@@ -545,7 +543,7 @@ namespace PantheonLauncher
                             using (FileStream deltaStream = new FileStream(segmentFilesPath + ".p" + (i + startPosition), FileMode.Open, FileAccess.Read, FileShare.Read))
                             using (FileStream outputStream = new FileStream(segmentFilesPath + ".new", FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
                             {
-                                deltaApplier.Apply(dSrcStream, new BinaryDeltaReader(deltaStream, that, 4194304), outputStream);
+                                deltaApplier.Apply(dSrcStream, new BinaryDeltaReader(deltaStream, progressReporter, 4194304), outputStream);
 
                                 good = true;
                             }

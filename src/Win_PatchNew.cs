@@ -417,14 +417,14 @@ namespace PantheonLauncher
 
           try
           {
-            ConsoleProgressReporter tt = new ConsoleProgressReporter();
-            tt.FilePath = newerVersionBin;
+            ConsoleProgressReporter progressReporter = new ConsoleProgressReporter();
+            progressReporter.FilePath = newerVersionBin;
             // FileMode.Create truncates any earlier latestVersion.bin.
             using (var basisStream = new FileStream(Path.Combine(Globals.GetEXEPath(), currentVersion + ".bin"), FileMode.Open, FileAccess.Read, FileShare.Read))
             using (var deltaStream = new FileStream(compressedPack + ".uncompressed", FileMode.Open, FileAccess.Read, FileShare.Read))
             using (var newFileStream = new FileStream(newerVersionBin, FileMode.Create, FileAccess.ReadWrite, FileShare.Read))
             {
-              applier.Apply(basisStream, new FastRsync.Delta.BinaryDeltaReader(deltaStream, tt, 4194304), newFileStream);
+              applier.Apply(basisStream, new BinaryDeltaReader(deltaStream, progressReporter, 4194304), newFileStream);
             }
 
             // The basis is removed only after Apply succeeds, leaving latestVersion.bin as the

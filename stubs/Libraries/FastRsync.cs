@@ -25,13 +25,6 @@ namespace FastRsync.Diagnostics
 
 namespace FastRsync.Delta
 {
-    public class DeltaBuilder
-    {
-        public DeltaBuilder(int chunkSize)
-        {
-        }
-    }
-
     public class BinaryDeltaReader
     {
         internal readonly BinaryReader Reader;
