@@ -266,7 +266,7 @@ namespace PantheonLauncher
             }
             totalProcess += deltasToDownload.Count;
 
-            var task = Task.Run(() =>
+            var joinTask = Task.Run(() =>
             {
                 for (int i = 0; i < deltasToDownload.Count; i++)
                 {
@@ -377,7 +377,7 @@ namespace PantheonLauncher
                 }
             }).ConfigureAwait(false);
 
-            while (!task.GetAwaiter().IsCompleted)
+            while (!joinTask.GetAwaiter().IsCompleted)
             {
                 Thread.Sleep(100);
             }
@@ -403,7 +403,7 @@ namespace PantheonLauncher
             bool baseFileCopied = false;
             int startPosition = 0;
 
-            var task2 = Task.Run(() =>
+            var patchTask = Task.Run(() =>
             {
                 Stopwatch stopwatch = new Stopwatch();
                 stopwatch.Start();
@@ -515,7 +515,7 @@ namespace PantheonLauncher
                         Console.WriteLine(string.Format("[{0}] Applying patch {1} of {2}.", System.IO.Path.GetFileName(chunk.fullSavePath), i + 1, deltasToDownload.Count));
                     }
 
-                    Task task3 = Task.Run(() =>
+                    Task applyTask = Task.Run(() =>
                     {
                         try
                         {
@@ -559,7 +559,7 @@ namespace PantheonLauncher
                     // Logs a "busy" line every 3 seconds while the delta is applied.
                     DateTime patchTime = DateTime.Now.AddSeconds(3);
 
-                    while (!task3.IsCompleted)
+                    while (!applyTask.IsCompleted)
                     {
                         if (DateTime.Now > patchTime)
                         {
@@ -632,7 +632,7 @@ namespace PantheonLauncher
                 }
             }).ConfigureAwait(false);
 
-            while (!task2.GetAwaiter().IsCompleted)
+            while (!patchTask.GetAwaiter().IsCompleted)
             {
                 Thread.Sleep(100);
             }
@@ -641,7 +641,7 @@ namespace PantheonLauncher
             // so the installed file is kept.
             try
             {
-                task2.GetAwaiter().GetResult();
+                patchTask.GetAwaiter().GetResult();
             }
             catch (Exception e)
             {
