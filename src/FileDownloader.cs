@@ -189,7 +189,7 @@ namespace PantheonLauncher
             string sTag = chunk.fullSavePath + "_" + chunk.patchIndex + "_" + chunk.chunk;
 
             // Blocks, retrying every 100 ms, until this chunk's entry has been removed.
-            while (_downloadedSegments.TryRemove(chunk, out bool b) == false)
+            while (_downloadedSegments.TryRemove(chunk, out _) == false)
             {
                 Console.WriteLine("[" + System.IO.Path.GetFileName(chunk.fullSavePath) + "] Error: Failed to remove " + sTag + ". Retrying...");
 
@@ -853,7 +853,7 @@ namespace PantheonLauncher
                 {
                     byte[] b = xxHash.ComputeHash(source).Hash;
 
-                    sourceHash = (uint)((uint)b[0] | (uint)(b[1] << 8) | (uint)(b[2] << 16) | (uint)(b[3] << 24));
+                    sourceHash = (uint)(b[0] | (b[1] << 8) | (b[2] << 16) | (b[3] << 24));
                 }
             });
 

@@ -112,7 +112,7 @@ namespace PantheonLauncher
                 return "";
             }
 
-            return remoteList[2].Trim().Trim(Convert.ToChar("\""));
+            return remoteList[2].Trim().Trim('"');
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace PantheonLauncher
                 // An unreachable service returns false without showing the prompt.
                 return false;
             }
-            sVersion = remoteList[2].Trim().Trim(Convert.ToChar("\""));
+            sVersion = remoteList[2].Trim().Trim('"');
             // needs update - trigger download to web browser
             var freshest = "187" == sVersion;
             if (!freshest)

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Data.HashFunction.xxHash;
 using CircularProgressBar;
-using static PantheonLauncher.Win_HashLocal;
 using Newtonsoft.Json;
 using System.Threading;
 
@@ -156,7 +155,7 @@ namespace PantheonLauncher
                 {
                     // While the total is still zero this division does not give a real percentage.
                     // The clamps below keep the cast result inside the bar's 0..100 range.
-                    int Percent = (int)(((float)FileCounter / (float)TotalFileCounter) * 100f);
+                    int Percent = (int)((float)FileCounter / TotalFileCounter * 100f);
                     if (Percent < 0)
                     {
                         Percent = 0;
@@ -303,13 +302,12 @@ namespace PantheonLauncher
                     // and its path still leaves fileDic.
                     try
                     {
-                        var fileSize = (new FileInfo(entry)).Length;
                         using (var fs = new FileStream(entry, FileMode.Open, FileAccess.Read))
                         {
                             byte[] hashcode = hashFunction.ComputeHash(fs).Hash;
                             // The first four digest bytes are read little-endian into the uint, so
                             // bytes 78 56 34 12 give 0x12345678.
-                            uint hash = (uint)(((((hashcode[0]) | (hashcode[1] << 8)) | (hashcode[2] << 16)) | (hashcode[3] << 24)));
+                            uint hash = (uint)(hashcode[0] | (hashcode[1] << 8) | (hashcode[2] << 16) | (hashcode[3] << 24));
                             tempList.Add(
                                 new Globals.VersionFileData()
                                 {

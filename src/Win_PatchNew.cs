@@ -76,7 +76,7 @@ namespace PantheonLauncher
 
           versionOfPackToDownload = latestVersion;
         }
-        catch (Exception e)
+        catch (Exception)
         {
           Console.WriteLine("-------------");
           Console.WriteLine(latestVersion + " client build not available yet. [3]");
@@ -463,7 +463,7 @@ namespace PantheonLauncher
           // Failure is ignored; extraction below reads from the exe folder, not the temp folder.
           Directory.Delete(Globals.TempPath, true);
         }
-        catch (Exception e)
+        catch (Exception)
         {
         }
 

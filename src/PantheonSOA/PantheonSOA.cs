@@ -60,12 +60,12 @@ namespace PantheonSOA
         {
             // This callback is static on ServicePointManager, so it applies to every connection in
             // the process, not only to this instance.
-            ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)RemoteCertificateValidationCallback;
+            ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback;
             // A handler is required because the failure paths call Finished directly without a
             // null check.
             this.Finished = handler ?? throw new Exception(@"You must provide a valid LoginFinishedEventHandler");
         }
-        public Connectivity(LoginFinishedEventHandler handler, bool bypassSSL) : this(handler) { if (bypassSSL) { ServicePointManager.ServerCertificateValidationCallback = (RemoteCertificateValidationCallback)RemoteCertificateValidationCallback; } }
+        public Connectivity(LoginFinishedEventHandler handler, bool bypassSSL) : this(handler) { if (bypassSSL) { ServicePointManager.ServerCertificateValidationCallback = RemoteCertificateValidationCallback; } }
         /// <summary>
         /// The handler constructor runs first. The readonly address fields are then overwritten,
         /// which is allowed inside a constructor.
