@@ -831,17 +831,17 @@ namespace PantheonLauncher
 
       string[] lines = versionRequest.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
-      int o = 0;
+      int lineIndex = 0;
 
-      int totalFiles = int.Parse(lines[o++]);
+      int totalFiles = int.Parse(lines[lineIndex++]);
 
       for (int i = 0; i < totalFiles; i++)
       {
-        string relativePath = lines[o++];
+        string relativePath = lines[lineIndex++];
 
-        long size = long.Parse(lines[o++]);
+        long size = long.Parse(lines[lineIndex++]);
 
-        uint hash = uint.Parse(lines[o++]);
+        uint hash = uint.Parse(lines[lineIndex++]);
 
         downloadSize += size;
       }
@@ -864,17 +864,17 @@ namespace PantheonLauncher
 
       string[] lines = versionRequest.Split(new[] { "\r\n", "\r", "\n" }, StringSplitOptions.None);
 
-      int o = 0;
+      int lineIndex = 0;
 
-      int totalFiles = int.Parse(lines[o++]);
+      int totalFiles = int.Parse(lines[lineIndex++]);
 
       for (int i = 0; i < totalFiles; i++)
       {
-        string relativePath = lines[o++];
+        string relativePath = lines[lineIndex++];
 
-        long size = long.Parse(lines[o++]);
+        long size = long.Parse(lines[lineIndex++]);
 
-        uint hash = uint.Parse(lines[o++]);
+        uint hash = uint.Parse(lines[lineIndex++]);
 
         downloadSize += size;
 
