@@ -9,9 +9,9 @@ using Newtonsoft.Json;
 namespace PantheonLauncher
 {
     /// <summary>
-    /// Verifies and repairs an installed build file by file: every file whose hash differs from the
-    /// build's manifest gets a FileDownloader, which applies the file's deltas, and files the game
-    /// folder lacks come from the build's newfiles pack.
+    /// Verifies and repairs an installed build file by file: every file that the game folder lacks,
+    /// or whose hash differs from the build's manifest, gets a FileDownloader, which applies the
+    /// file's deltas, from its full source when no history entry matches.
     /// </summary>
     public class Win_Patcher
     {
@@ -49,7 +49,6 @@ namespace PantheonLauncher
                 statusLabel.UpdateTextThreadSafe("Repairing files...");
 
                 List<FileDownloader> downloaders = new List<FileDownloader>();
-                bool anyAbsent = false;
 
                 // Local files by path with '/', any case; the first of paths that differ only in case.
                 Dictionary<string, Globals.VersionFileData> localFiles = local.Files
@@ -60,20 +59,15 @@ namespace PantheonLauncher
                 {
                     localFiles.TryGetValue(remoteFile.FilePath.Replace('\\', '/'), out Globals.VersionFileData localFile);
 
-                    if (localFile == null)
+                    // An absent file has hash 0, which matches no history entry.
+                    if (localFile == null || localFile.Hash != remoteFile.Hash)
                     {
-                        anyAbsent = true;
-                    }
-                    else if (localFile.Hash != remoteFile.Hash)
-                    {
-                        downloaders.Add(new FileDownloader(this, localFile.Hash, remoteFile));
+                        downloaders.Add(new FileDownloader(this, localFile?.Hash ?? 0, remoteFile));
                     }
                 }
 
                 filesDone = 0;
                 filesTotal = downloaders.Count;
-
-                int blocks = anyAbsent ? new Win_PatchNew().DownloadPack(latestVersion, 0, 0).blockCount : 0;
 
                 foreach (FileDownloader downloader in downloaders)
                 {
@@ -98,20 +92,6 @@ namespace PantheonLauncher
                 }
 
                 Win_PatchNew.ClearDataRate(dataRate);
-
-                if (blocks > 0 && !Globals.ABORT)
-                {
-                    // A file that cannot be written is a fatal error; onDone still runs.
-                    try
-                    {
-                        new Win_PatchNew().ExtractingPack(latestVersion, blocks, 0, progressBar, toGo);
-                    }
-                    catch (Exception e)
-                    {
-                        Console.WriteLine(e.ToString());
-                        Globals.FATAL_ERROR = true;
-                    }
-                }
 
                 onDone();
             }).ConfigureAwait(false);

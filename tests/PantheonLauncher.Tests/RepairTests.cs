@@ -35,6 +35,7 @@ namespace PantheonLauncher.Tests
             File.Copy(Path.Combine(Builds, "1.0.0.1", "Pantheon_Data", "world.txt"), Path.Combine(data, "world.txt"), true);
             File.WriteAllText(Path.Combine(data, "readme.txt"), "damaged");
             File.Delete(Path.Combine(data, "new.txt"));
+            File.Delete(Path.Combine(Globals.AppPath, "Pantheon.exe"));
 
             Verify("1.0.0.2");
 
